@@ -22,7 +22,11 @@ public partial class SettingsDialog : Window
             ShowUnfollowedShows = settings.ShowUnfollowedShows,
             StartInTrayOnLaunch = settings.StartInTrayOnLaunch,
             RewindSeconds = settings.RewindSeconds,
-            FastForwardSeconds = settings.FastForwardSeconds
+            FastForwardSeconds = settings.FastForwardSeconds,
+            RecommendationEndpointUrl = settings.RecommendationEndpointUrl,
+            PromotionsUrl = settings.PromotionsUrl,
+            MastodonHandle = settings.MastodonHandle,
+            BrowserPath = settings.BrowserPath
         };
 
         ActionSoundsCheckBox.IsChecked = Settings.ActionSoundsEnabled;

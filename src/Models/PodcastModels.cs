@@ -204,7 +204,7 @@ public enum RecommendationShareScope
 {
     None,
     CurrentEpisode,
-    FullShow,
+    CurrentShow,
     DifferentEpisode,
     AnotherPodcast
 }

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 using TCast.Models;
@@ -134,4 +135,27 @@ internal sealed class RecommendationListResponse
 {
     [JsonPropertyName("recommendations")]
     public List<RecommendationDto> Recommendations { get; set; } = new();
+}
+
+internal sealed class RecommendationDto
+{
+    public int Id { get; set; }
+    public string Title { get; set; } = "";
+    public string ShowTitle { get; set; } = "";
+    public string FeedTitle { get; set; } = "";
+    public string FeedUrl { get; set; } = "";
+    public string SiteUrl { get; set; } = "";
+    public string Network { get; set; } = "";
+    public string Author { get; set; } = "";
+    public string EpisodeTitle { get; set; } = "";
+    public string EpisodeUrl { get; set; } = "";
+    public string Summary { get; set; } = "";
+    public string Description { get; set; } = "";
+    public string ShowDescription { get; set; } = "";
+    public string Message { get; set; } = "";
+    public string MastodonHandle { get; set; } = "";
+    public bool CanRemove { get; set; }
+    public List<int>? OwnRecommendationIds { get; set; }
+    public int RecommendationCount { get; set; }
+    public int SubscriberCount { get; set; }
 }

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace TCast;
+
+public partial class App : Application
+{
+}

@@ -1,0 +1,7 @@
+namespace TCast.Models;
+
+public enum PodcastSearchSource
+{
+    All,
+    ApplePodcasts
+}
