@@ -62,9 +62,8 @@ public partial class RecommendationDialog : Window
     }
 
     /// <summary>
-    /// Fields are written to the shared recommendation before the name check. A cancelled send can
-    /// still leave the scope, name, message and artwork values changed on the object the caller
-    /// passed in.
+    /// The name is checked before anything is written, so a send stopped for a missing name and
+    /// then cancelled leaves the caller's recommendation unchanged.
     /// </summary>
     private void Send_Click(object sender, RoutedEventArgs e)
     {
@@ -76,18 +75,18 @@ public partial class RecommendationDialog : Window
             return;
         }
 
-        if (!ApplyShareScope(shareScope)) return;
-
-        _recommendation.FromUser = FromUserTextBox.Text.Trim();
-        _recommendation.Message = MessageTextBox.Text.Trim();
-        _recommendation.IncludeArtwork = IncludeArtworkCheckBox.IsChecked == true;
-        if (string.IsNullOrWhiteSpace(_recommendation.FromUser))
+        if (string.IsNullOrWhiteSpace(FromUserTextBox.Text))
         {
             MessageBox.Show(this, "Enter your name before sending.", "tCast", MessageBoxButton.OK, MessageBoxImage.Information);
             FromUserTextBox.Focus();
             return;
         }
 
+        if (!ApplyShareScope(shareScope)) return;
+
+        _recommendation.FromUser = FromUserTextBox.Text.Trim();
+        _recommendation.Message = MessageTextBox.Text.Trim();
+        _recommendation.IncludeArtwork = IncludeArtworkCheckBox.IsChecked == true;
         DialogResult = true;
     }
 
@@ -145,6 +144,7 @@ public partial class RecommendationDialog : Window
             _recommendation.EpisodeTitle = episode.Title;
             _recommendation.EpisodeUrl = episode.EpisodeUrl;
             _recommendation.Season = episode.Season;
+            _recommendation.EpisodeNumber = episode.EpisodeNumber;
             // A different episode starts from the beginning; only the current episode keeps its
             // resume position.
             _recommendation.StartSeconds = 0;
@@ -178,10 +178,11 @@ public partial class RecommendationDialog : Window
             return true;
         }
 
-        // The current-show scope drops the episode link and start time but keeps Season and
-        // EpisodeNumber.
+        // The current-show scope drops every episode field, as AnotherPodcast does.
         _recommendation.EpisodeTitle = "";
         _recommendation.EpisodeUrl = "";
+        _recommendation.Season = "";
+        _recommendation.EpisodeNumber = "";
         _recommendation.StartSeconds = 0;
         return true;
     }

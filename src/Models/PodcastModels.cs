@@ -103,10 +103,10 @@ public sealed class TranscriptSearchResult
     public TimeSpan Start { get; set; }
     public string Text { get; set; } = "";
     /// <summary>
-    /// The start time is formatted as hours, minutes and seconds. Days are not shown, so a start of
-    /// 25 hours reads "01:00:00".
+    /// The start time is formatted as total hours, minutes and seconds, so a start of 25 hours
+    /// reads "25:00:00".
     /// </summary>
-    public string ListingSummary => $"{ShowTitle}. {EpisodeTitle}. {Start:hh\\:mm\\:ss}. {Text}";
+    public string ListingSummary => $"{ShowTitle}. {EpisodeTitle}. {(int)Start.TotalHours:00}:{Start:mm\\:ss}. {Text}";
     public override string ToString() => ListingSummary;
 }
 
@@ -154,9 +154,9 @@ public sealed class ShowSeasonOption
     public string DisplayName { get; set; } = "";
     public int EpisodeCount { get; set; }
     /// <summary>
-    /// The count is printed as it is, so a value of 1 reads "1 episodes".
+    /// A count of 1 reads "1 episode"; any other count reads "N episodes".
     /// </summary>
-    public string ListingSummary => $"{DisplayName}. {EpisodeCount} episodes.";
+    public string ListingSummary => EpisodeCount == 1 ? $"{DisplayName}. 1 episode." : $"{DisplayName}. {EpisodeCount} episodes.";
     public override string ToString() => ListingSummary;
 }
 

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using TCast.Models;
 
@@ -21,7 +22,8 @@ public sealed class RecommendationService
         response.EnsureSuccessStatusCode();
         // An empty or null JSON body after a success status is treated as success with zero
         // values.
-        return await response.Content.ReadFromJsonAsync<RecommendationSendResult>()
+        var body = await response.Content.ReadAsStringAsync();
+        return (string.IsNullOrWhiteSpace(body) ? null : JsonSerializer.Deserialize<RecommendationSendResult>(body, JsonSerializerOptions.Web))
             ?? new RecommendationSendResult(true, 0, "");
     }
 
@@ -126,8 +128,8 @@ public sealed class RecommendationService
         }
 
         var spaced = label.Replace('-', ' ').Replace('_', ' ');
-        // Title casing follows the current UI culture, so the result can differ between machines.
-        return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(spaced);
+        // Title casing uses the invariant culture, so one URL gives the same title on every machine.
+        return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(spaced);
     }
 }
 

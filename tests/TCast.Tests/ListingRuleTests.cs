@@ -42,6 +42,22 @@ public sealed class ListingRuleTests
         Assert.Equal(expected, RecommendedShowLink.CleanSummary(value, maxLength));
     }
 
+    [Theory]
+    [InlineData(1, "Season 1. 1 episode.")]
+    [InlineData(2, "Season 1. 2 episodes.")]
+    public void SeasonOptionUsesTheSingularForOneEpisode(int episodeCount, string expected)
+    {
+        Assert.Equal(expected, new ShowSeasonOption { DisplayName = "Season 1", EpisodeCount = episodeCount }.ToString());
+    }
+
+    [Fact]
+    public void TranscriptResultShowsTheTotalHours()
+    {
+        var result = new TranscriptSearchResult { ShowTitle = "Show", EpisodeTitle = "Pilot", Start = new TimeSpan(1, 1, 2, 3), Text = "Hello" };
+
+        Assert.Equal("Show. Pilot. 25:02:03. Hello", result.ListingSummary);
+    }
+
     [Fact]
     public void PromotionCountsOnlyLinksWithAUrlAndOpensTheFirst()
     {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using TCast.Models;
 using TCast.Services;
 
@@ -19,6 +20,9 @@ public sealed class RecommendationServiceTests(StandIn standIn)
         show.FromMastodonHandle = "@bob@example.social";
         var bob = await _service.SendAsync(Endpoint, show);
         Assert.Equal(new RecommendationSendResult(true, ann.Id, Endpoint + "/" + ann.Id), ann);
+
+        // The title made from the URL must not follow the machine's culture (Turkish capital i).
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("tr-TR");
 
         var link = Assert.Single(await _service.GetAsync(Endpoint, "@ann@example.social"));
         Assert.Equal((bob.Id, 2, true, "Indie Cast", "Indie Cast", show.FeedUrl), (link.Id, link.RecommendationCount, link.CanRemove, link.Title, link.Network, link.Url));
