@@ -249,10 +249,10 @@ public sealed class YouTubeTranscriptService
             }
         }
 
-        // An empty track list gives a default element here, so the property lookup below must
-        // tolerate it.
+        // An empty track list gives a default element here, which is not an object, so it gives
+        // null.
         var first = json.RootElement.EnumerateArray().FirstOrDefault();
-        return first.TryGetProperty("baseUrl", out var firstBaseUrl) ? firstBaseUrl.GetString() : null;
+        return first.ValueKind == JsonValueKind.Object && first.TryGetProperty("baseUrl", out var firstBaseUrl) ? firstBaseUrl.GetString() : null;
     }
 
     private static string? ExtractJsonString(string html, string propertyName)
