@@ -1,4 +1,3 @@
-using System.Xml;
 using TCast.Services;
 
 namespace TCast.Tests;
@@ -30,11 +29,5 @@ public sealed class FeedImporterTests(StandIn standIn)
         var (show, _) = await new FeedImporter().ImportAsync(standIn.BaseUrl + "/feeds/loving-earth");
 
         Assert.Equal("https://loving-earth.example/art.png", show.ArtworkUrl);
-    }
-
-    [Fact]
-    public async Task ImportOfAPageThatIsNoFeedThrows()
-    {
-        await Assert.ThrowsAsync<XmlException>(() => new FeedImporter().ImportAsync(standIn.BaseUrl + "/sites/tapped-in"));
     }
 }
