@@ -242,7 +242,7 @@ public sealed class YouTubeTranscriptService
         // used, and null if it has none.
         foreach (var item in json.RootElement.EnumerateArray())
         {
-            var language = item.TryGetProperty("languageCode", out var labelElement) ? labelElement.GetString() ?? "" : "";
+            var language = item.TryGetProperty("languageCode", out var languageElement) ? languageElement.GetString() ?? "" : "";
             if (language.StartsWith("en", StringComparison.OrdinalIgnoreCase) && item.TryGetProperty("baseUrl", out var baseUrlElement))
             {
                 return baseUrlElement.GetString();
