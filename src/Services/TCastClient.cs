@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 
 namespace TCast.Services;
 
-// ── Payload record ────────────────────────────────────────────────────────────
 public sealed record TCastClientEvent(
     string EventType,
     string Version,
